@@ -350,12 +350,12 @@ namespace BRAROZO.X4D.Imaging {
         
         /// <summary>
         /// The cached bitmap header is dropped first because it was built from this image's size
-        /// and resolution. The type is set to ImageEmpty before the holders are cleared so that it
+        /// and resolution. The type is set to ImageNone before the holders are cleared so that it
         /// never names a holder that is about to be nulled.
         /// </summary>
         public override unsafe void Reset() {
             this.ResetBitmapV4Info();
-            this.m_ImageType = ImageType.ImageEmpty;
+            this.m_ImageType = ImageType.ImageNone;
             this.m_ImageBin.Reset(((CIImage*)(0)));
             this.m_ImageGrey.Reset(((CIImageGrey*)(0)));
             this.m_ImageColor.Reset(((CIImageColour*)(0)));
@@ -541,7 +541,7 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         private void ThrowInvalidInternalFormat() {
-            Module1.nr("Invalid internal image format", this.ImageType.ToString());
+            NativeMethods.RaiseError("Invalid internal image format", this.ImageType.ToString());
         }
         
         /// <summary>
@@ -1253,7 +1253,7 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         public override unsafe BRAROZO.X4D.Imaging.CharBuffer GetPixelBuffer(PixelArrayFormat format) {
             if ((format != PixelArrayFormat.Color_RGB)) {
-                Module1.nr("Invalid PixelArrayFormat, expected color.");
+                NativeMethods.RaiseError("Invalid PixelArrayFormat, expected color.");
             }
             return PixelBufferIO.ImageToBuffer(this.m_ImageColor.GetNative(), format);
         }

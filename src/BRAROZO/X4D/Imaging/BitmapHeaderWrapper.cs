@@ -18,13 +18,14 @@ namespace BRAROZO.X4D.Imaging
 		{
 			m_BMI = null;
 
-			// Only Binary and Greyscale build a header. For Color, m_BMI stays null, so GetNative
-			// returns null.
+			// Each mode builds its header; only Binary and Greyscale carry a palette.
 			if (mode == Mode.Binary)
 				CreateBinary(width, height, dpiX, dpiY);
 			else
 				if (mode == Mode.Greyscale)
 					CreateGreyscale(width, height, dpiX, dpiY);
+				else
+					CreateColor(width, height, dpiX, dpiY);
 		}
 
 		/// <summary>Destructor</summary>
@@ -47,6 +48,7 @@ namespace BRAROZO.X4D.Imaging
 		// Implementation
 		void CreateColor( int width, int height, double dpiX, double dpiY )
 		{
+			CreateHeader(width, height, dpiX, dpiY, 24, PixelArrayFormat.Color_RGB, 0);
 		}
 
 

@@ -17,6 +17,7 @@ namespace BRAROZO.X4D.Imaging
         COMPRJP2KLOSSLESS,
         BinRLE1D,
         BinCCITTFax3,
-        BinCCITTFax4
+        BinCCITTFax4,
+        ComprDefault
     }
 }

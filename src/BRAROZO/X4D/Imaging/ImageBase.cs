@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
+using BRAROZO.X4D.Base;
 namespace BRAROZO.X4D.Imaging{
 public abstract class ImageBase : IDisposable{
 public abstract void Create(int width, int height);

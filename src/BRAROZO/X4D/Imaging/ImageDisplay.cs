@@ -5,6 +5,7 @@ namespace BRAROZO.X4D.Imaging
     using System.Runtime.ExceptionServices;
     using System.Runtime.InteropServices;
     using System.Windows;
+    using BRAROZO.X4D.Base;
 
     /// <summary>
     /// Holds an image and a display size, derives image-to-display scale factors, and converts

@@ -30,7 +30,7 @@ namespace BRAROZO.X4D.Imaging
 		/// </summary>
 		public int GetQualityForCurrentFormat()
         {
-            return m_Compression == CompressionFormat.GreyJpeg || m_Compression == CompressionFormat.ColorJpeg
+            return m_Compression == CompressionFormat.ComprJPEG
                         ? m_JpegQuality
                         : m_ZLibLevel;
         }
@@ -107,7 +107,7 @@ namespace BRAROZO.X4D.Imaging
 			get
 			{
 				// This is computed once from FileFormat and then cached. Formats not listed here,
-				// such as TiffRGB or Any, give 0.
+				// such as Any, give 0.
 				if ( !m_BitsPerPixel.HasValue )
 					m_BitsPerPixel = FileFormat == FileFormat.TiffBinary ? 1
 									: FileFormat == FileFormat.TiffGrey ? 8
@@ -156,9 +156,9 @@ namespace BRAROZO.X4D.Imaging
                         {
                             CITiffIO.ETiffType tiffType = CITiffIO.GetTiffType(tiff);
 
-                            fileFormat = tiffType == CITiffIO.ETiffType.TiffBinary ? FileFormat.TiffBinary :
-                                                    tiffType == CITiffIO.ETiffType.TiffGrey ? FileFormat.TiffGrey :
-                                                    tiffType == CITiffIO.ETiffType.TiffColor ? FileFormat.TiffRGB : FileFormat.TiffAny;
+                            fileFormat = tiffType == CITiffIO.ETiffType.TIFF_BINARY ? FileFormat.TiffBinary :
+                                                    tiffType == CITiffIO.ETiffType.TIFF_GREY ? FileFormat.TiffGrey :
+                                                    tiffType == CITiffIO.ETiffType.TIFF_COLOR ? FileFormat.TiffAny : FileFormat.TiffAny;
                         }
 
 						m_FileFormat = fileFormat;

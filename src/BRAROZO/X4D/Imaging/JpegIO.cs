@@ -6,7 +6,7 @@ namespace BRAROZO.X4D.Imaging
     /// <summary>
     /// Helper Class for Jpegs
     /// </summary>
-    internal static class JpegIO
+    internal static partial class JpegIO
     {
         #region Type Identification
         /// <summary>

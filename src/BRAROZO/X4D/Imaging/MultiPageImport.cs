@@ -7,7 +7,7 @@ namespace BRAROZO.X4D.Imaging
     /// <summary>
     /// Opens a multipage file and loads single pages from it on demand.
     /// </summary>
-    public class MultiPageImport : IDisposable
+    public partial class MultiPageImport : IDisposable
     {
         private string m_FilePath;
         private unsafe CITiffHandle* m_Tiff;
