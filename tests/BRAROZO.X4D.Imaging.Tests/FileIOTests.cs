@@ -35,7 +35,7 @@ public class FileIOTests : IDisposable
         return image;
     }
 
-    static void AssertSame(ImageBase expected, ImageBase actual, int tolerance = 0)
+    internal static void AssertSame(ImageBase expected, ImageBase actual, int tolerance = 0)
     {
         Assert.Equal(expected.ImageType, actual.ImageType);
         Assert.Equal(expected.Size, actual.Size);
