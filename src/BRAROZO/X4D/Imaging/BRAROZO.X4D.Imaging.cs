@@ -46,7 +46,7 @@ namespace BRAROZO.X4D.Imaging {
         
         public override int BitsPerPixel {
             get {
-                // Returns 0 when the type is ImageEmpty, matching the 0 width, height and stride
+                // Returns 0 when the type is ImageNone, matching the 0 width, height and stride
                 // reported for that state.
                 ImageType type = this.ImageType;
                 if ((type == ImageType.ImageBin)) {
@@ -200,7 +200,7 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         /// <summary>
-        /// The bin and ImageEmpty states share the last branch. An empty Image therefore reports
+        /// The bin and ImageNone states share the last branch. An empty Image therefore reports
         /// B_ALIGN_2_LE_L2R rather than a separate value.
         /// </summary>
         public override PixelArrayFormat DefaultPixelArrayFormat {
@@ -279,7 +279,7 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         /// <summary>
-        /// Keeps the current type. On an empty Image this passes ImageEmpty on.
+        /// Keeps the current type. On an empty Image this passes ImageNone on.
         /// </summary>
         public override void Create(int width, int height) {
             this.Create(width, height, this.m_ImageType);
@@ -412,7 +412,7 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         /// <summary>
-        /// Starts from the bin format, so an ImageEmpty type falls through and asks for
+        /// Starts from the bin format, so an ImageNone type falls through and asks for
         /// B_ALIGN_2_LE_L2R.
         /// </summary>
         public override BRAROZO.X4D.Imaging.CharBuffer GetMSBitmapBuffer() {
@@ -546,7 +546,7 @@ namespace BRAROZO.X4D.Imaging {
         
         /// <summary>
         /// The header is created lazily and cached in m_BMI until ResetBitmapV4Info runs. An
-        /// ImageEmpty type returns null and caches nothing.
+        /// ImageNone type returns null and caches nothing.
         /// </summary>
         private unsafe BITMAPV4HEADER* ObtainMSBitmapV4Info() {
             if ((this.m_BMI == null)) {
