@@ -70,7 +70,10 @@ namespace BRAROZO.X4D.Imaging
 
         public static bool IsTiff(CECCharBuffer* buffer)
         {
-            return buffer != null && HasTiffHeader(buffer->ToArray(), buffer->Size);
+            byte[] head = new byte[4];
+            if (buffer != null)
+                Marshal.Copy(new IntPtr(buffer->Buffer), head, 0, Math.Min(buffer->Size, 4));
+            return buffer != null && HasTiffHeader(head, buffer->Size);
         }
 
         public static ETiffType TiffType(CECCharBuffer* buffer)
