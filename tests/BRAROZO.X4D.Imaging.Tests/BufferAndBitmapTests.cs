@@ -62,5 +62,6 @@ public class BufferAndBitmapTests
         }
         using (var copy = new CharBuffer(new byte[] { 1, 2 }))
             Assert.Equal(new byte[] { 1, 2 }, copy.CopyArray());
+        Assert.True(CharBuffer.IsNullOrEmpty(null));
     }
 }

@@ -221,21 +221,20 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         /// <summary>
-        /// Unlike Width and Height, this property passes the holder pointer straight through
-        /// without a null check of its own.
+        /// Like Width and Height, a typed Image whose holder is empty gives 0.
         /// </summary>
         public override unsafe int Stride {
             get {
                 ImageType type = this.ImageType;
-                if ((type == ImageType.ImageBin)) {
+                if (((type == ImageType.ImageBin) && (this.m_ImageBin.GetNative() != null))) {
                     return Module1.ur(this.m_ImageBin.GetNative());
                 }
                 else {
-                    if ((type == ImageType.ImageGrey)) {
+                    if (((type == ImageType.ImageGrey) && (this.m_ImageGrey.GetNative() != null))) {
                         return Module1.uq(this.m_ImageGrey.GetNative());
                     }
                     else {
-                        if ((type == ImageType.ImageColor)) {
+                        if (((type == ImageType.ImageColor) && (this.m_ImageColor.GetNative() != null))) {
                             return Module1.up(this.m_ImageColor.GetNative());
                         }
                         else {
@@ -249,17 +248,17 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe IntPtr BackBuffer {
             get {
                 ImageType type = this.ImageType;
-                if ((type == ImageType.ImageBin)) {
+                if (((type == ImageType.ImageBin) && (this.m_ImageBin.GetNative() != null))) {
                     CIImage* pImage = this.m_ImageBin.GetNative();
                     return new IntPtr(Module1.uo(pImage));
                 }
                 else {
-                    if ((type == ImageType.ImageGrey)) {
+                    if (((type == ImageType.ImageGrey) && (this.m_ImageGrey.GetNative() != null))) {
                         CIImageGrey* pImage = this.m_ImageGrey.GetNative();
                         return new IntPtr(Module1.un(pImage));
                     }
                     else {
-                        if ((type == ImageType.ImageColor)) {
+                        if (((type == ImageType.ImageColor) && (this.m_ImageColor.GetNative() != null))) {
                             CIImageColour* pImage = this.m_ImageColor.GetNative();
                             return new IntPtr(Module1.um(pImage));
                         }

@@ -94,9 +94,7 @@ namespace BRAROZO.X4D.Imaging
 		{
 			unsafe
 			{
-				// The argument itself must not be null. Only its native pointer and size are
-				// checked.
-				return obj.m_CharBuffer.GetNative() == null || obj.Size <= 0 ? true : false;
+				return obj == null || obj.m_CharBuffer.GetNative() == null || obj.Size <= 0 ? true : false;
 			}
 		}
 

@@ -107,10 +107,12 @@ namespace BRAROZO.X4D.Imaging
             {
                 DeleteDC(this.m_VirtualDC);
             }
+            this.m_VirtualDC = null;
             if (this.m_Brush != null)
             {
                 DeleteObject((void*) this.m_Brush);
             }
+            this.m_Brush = null;
         }
 
         /// <summary>
@@ -404,7 +406,7 @@ namespace BRAROZO.X4D.Imaging
             }
             double num4 = 1.0;
             double num5 = 1.0;
-            if ((num3 > 0) && (num2 > 0))
+            if ((num3 > 0) && (num2 > 0) && (this.m_BitmapWidth > 0) && (this.m_BitmapHeight > 0))
             {
                 num4 = ((double) this.m_BitmapWidth) / ((double) num3);
                 num5 = ((double) this.m_BitmapHeight) / ((double) num2);
