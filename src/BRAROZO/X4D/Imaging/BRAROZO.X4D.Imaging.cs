@@ -81,7 +81,7 @@ namespace BRAROZO.X4D.Imaging {
                         result = 0;
                     }
                     else {
-                        result = Module1.tv(pImage);
+                        result = NativeImage.GetWidth(pImage);
                     }
                     return result;
                 }
@@ -93,7 +93,7 @@ namespace BRAROZO.X4D.Imaging {
                             result = 0;
                         }
                         else {
-                            result = Module1.sh(pImage);
+                            result = NativeImage.GetWidth(pImage);
                         }
                         return result;
                     }
@@ -105,7 +105,7 @@ namespace BRAROZO.X4D.Imaging {
                                 result = 0;
                             }
                             else {
-                                result = Module1.tu(pImage);
+                                result = NativeImage.GetWidth(pImage);
                             }
                             return result;
                         }
@@ -127,7 +127,7 @@ namespace BRAROZO.X4D.Imaging {
                         result = 0;
                     }
                     else {
-                        result = Module1.tt(pImage);
+                        result = NativeImage.GetHeight(pImage);
                     }
                     return result;
                 }
@@ -139,7 +139,7 @@ namespace BRAROZO.X4D.Imaging {
                             result = 0;
                         }
                         else {
-                            result = Module1.si(pImage);
+                            result = NativeImage.GetHeight(pImage);
                         }
                         return result;
                     }
@@ -151,7 +151,7 @@ namespace BRAROZO.X4D.Imaging {
                                 result = 0;
                             }
                             else {
-                                result = Module1.ts(pImage);
+                                result = NativeImage.GetHeight(pImage);
                             }
                             return result;
                         }
@@ -227,15 +227,15 @@ namespace BRAROZO.X4D.Imaging {
             get {
                 ImageType type = this.ImageType;
                 if (((type == ImageType.ImageBin) && (this.m_ImageBin.GetNative() != null))) {
-                    return Module1.ur(this.m_ImageBin.GetNative());
+                    return NativeImage.GetStride(this.m_ImageBin.GetNative());
                 }
                 else {
                     if (((type == ImageType.ImageGrey) && (this.m_ImageGrey.GetNative() != null))) {
-                        return Module1.uq(this.m_ImageGrey.GetNative());
+                        return NativeImage.GetStride(this.m_ImageGrey.GetNative());
                     }
                     else {
                         if (((type == ImageType.ImageColor) && (this.m_ImageColor.GetNative() != null))) {
-                            return Module1.up(this.m_ImageColor.GetNative());
+                            return NativeImage.GetStride(this.m_ImageColor.GetNative());
                         }
                         else {
                             return 0;
@@ -250,17 +250,17 @@ namespace BRAROZO.X4D.Imaging {
                 ImageType type = this.ImageType;
                 if (((type == ImageType.ImageBin) && (this.m_ImageBin.GetNative() != null))) {
                     CIImage* pImage = this.m_ImageBin.GetNative();
-                    return new IntPtr(Module1.uo(pImage));
+                    return new IntPtr(NativeImage.GetPixels(pImage));
                 }
                 else {
                     if (((type == ImageType.ImageGrey) && (this.m_ImageGrey.GetNative() != null))) {
                         CIImageGrey* pImage = this.m_ImageGrey.GetNative();
-                        return new IntPtr(Module1.un(pImage));
+                        return new IntPtr(NativeImage.GetPixels(pImage));
                     }
                     else {
                         if (((type == ImageType.ImageColor) && (this.m_ImageColor.GetNative() != null))) {
                             CIImageColour* pImage = this.m_ImageColor.GetNative();
-                            return new IntPtr(Module1.um(pImage));
+                            return new IntPtr(NativeImage.GetPixels(pImage));
                         }
                         else {
                             return IntPtr.Zero;
@@ -460,7 +460,7 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         internal unsafe void Assign(CIImageColour* image) {
             if ((image != null)) {
-                Module1.uw(image, 0);
+                NativeImage.AddRef(image);
             }
             // The old header describes the previous image and must not survive a change of image.
             // The other two holders are cleared so that only the colour holder is live.
@@ -475,7 +475,7 @@ namespace BRAROZO.X4D.Imaging {
         
         internal unsafe void Assign(CIImageGrey* image) {
             if ((image != null)) {
-                Module1.ux(image, 0);
+                NativeImage.AddRef(image);
             }
             this.ResetBitmapV4Info();
             this.m_ImageType = ImageType.ImageGrey;
@@ -487,7 +487,7 @@ namespace BRAROZO.X4D.Imaging {
         
         internal unsafe void Assign(CIImage* image) {
             if ((image != null)) {
-                Module1.uy(image, 0);
+                NativeImage.AddRef(image);
             }
             this.ResetBitmapV4Info();
             this.m_ImageType = ImageType.ImageBin;
@@ -677,7 +677,7 @@ namespace BRAROZO.X4D.Imaging {
                     result = 0;
                 }
                 else {
-                    result = Module1.tv(pImage);
+                    result = NativeImage.GetWidth(pImage);
                 }
                 return result;
             }
@@ -691,7 +691,7 @@ namespace BRAROZO.X4D.Imaging {
                     result = 0;
                 }
                 else {
-                    result = Module1.tt(pImage);
+                    result = NativeImage.GetHeight(pImage);
                 }
                 return result;
             }
@@ -699,19 +699,19 @@ namespace BRAROZO.X4D.Imaging {
         
         public override double XResolution {
             get {
-                return Module1.lv(this.m_ImageBin);
+                return NativeImage.GetXResolution(this.m_ImageBin);
             }
             set {
-                Module1.kv(this.m_ImageBin, value);
+                NativeImage.SetXResolution(this.m_ImageBin, value);
             }
         }
         
         public override double YResolution {
             get {
-                return Module1.lw(this.m_ImageBin);
+                return NativeImage.GetYResolution(this.m_ImageBin);
             }
             set {
-                Module1.ky(this.m_ImageBin, value);
+                NativeImage.SetYResolution(this.m_ImageBin, value);
             }
         }
         
@@ -720,7 +720,7 @@ namespace BRAROZO.X4D.Imaging {
         /// ObtainNative is used here, where the getters use GetNative.
         /// </summary>
         public override unsafe void OverwriteImageResolution(double xResolution, double yResolution) {
-            Module1.tq(this.m_ImageBin.ObtainNative(), ((float)(xResolution)), ((float)(yResolution)));
+            NativeImage.OverwriteResolution(this.m_ImageBin.ObtainNative(), ((float)(xResolution)), ((float)(yResolution)));
         }
         
         public override unsafe IntPtr HImage {
@@ -758,7 +758,7 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe int Stride {
             get {
                 if ((this.m_ImageBin.GetNative() != null)) {
-                    return Module1.ur(this.m_ImageBin.GetNative());
+                    return NativeImage.GetStride(this.m_ImageBin.GetNative());
                 }
                 else {
                     return 0;
@@ -773,7 +773,7 @@ namespace BRAROZO.X4D.Imaging {
             get {
                 if ((this.m_ImageBin.GetNative() != null)) {
                     CIImage* pImage = this.m_ImageBin.GetNative();
-                    return new IntPtr(Module1.uo(pImage));
+                    return new IntPtr(NativeImage.GetPixels(pImage));
                 }
                 else {
                     return IntPtr.Zero;
@@ -925,7 +925,7 @@ namespace BRAROZO.X4D.Imaging {
                     result = 0;
                 }
                 else {
-                    result = Module1.sh(pImage);
+                    result = NativeImage.GetWidth(pImage);
                 }
                 return result;
             }
@@ -939,7 +939,7 @@ namespace BRAROZO.X4D.Imaging {
                     result = 0;
                 }
                 else {
-                    result = Module1.si(pImage);
+                    result = NativeImage.GetHeight(pImage);
                 }
                 return result;
             }
@@ -947,19 +947,19 @@ namespace BRAROZO.X4D.Imaging {
         
         public override double XResolution {
             get {
-                return Module1.mk(this.m_ImageGrey);
+                return NativeImage.GetXResolution(this.m_ImageGrey);
             }
             set {
-                Module1.kw(this.m_ImageGrey, value);
+                NativeImage.SetXResolution(this.m_ImageGrey, value);
             }
         }
         
         public override double YResolution {
             get {
-                return Module1.ml(this.m_ImageGrey);
+                return NativeImage.GetYResolution(this.m_ImageGrey);
             }
             set {
-                Module1.kz(this.m_ImageGrey, value);
+                NativeImage.SetYResolution(this.m_ImageGrey, value);
             }
         }
         
@@ -967,7 +967,7 @@ namespace BRAROZO.X4D.Imaging {
         /// The values are narrowed to float, as in ImageBin.
         /// </summary>
         public override unsafe void OverwriteImageResolution(double xResolution, double yResolution) {
-            Module1.to(this.m_ImageGrey.ObtainNative(), ((float)(xResolution)), ((float)(yResolution)));
+            NativeImage.OverwriteResolution(this.m_ImageGrey.ObtainNative(), ((float)(xResolution)), ((float)(yResolution)));
         }
         
         public override unsafe IntPtr HImage {
@@ -997,7 +997,7 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe int Stride {
             get {
                 if ((this.m_ImageGrey.GetNative() != null)) {
-                    return Module1.uq(this.m_ImageGrey.GetNative());
+                    return NativeImage.GetStride(this.m_ImageGrey.GetNative());
                 }
                 else {
                     return 0;
@@ -1009,7 +1009,7 @@ namespace BRAROZO.X4D.Imaging {
             get {
                 if ((this.m_ImageGrey.GetNative() != null)) {
                     CIImageGrey* pImage = this.m_ImageGrey.GetNative();
-                    return new IntPtr(Module1.un(pImage));
+                    return new IntPtr(NativeImage.GetPixels(pImage));
                 }
                 else {
                     return IntPtr.Zero;
@@ -1062,7 +1062,7 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         internal unsafe void Assign(CIImageGrey* image) {
             if ((image != null)) {
-                Module1.ux(image, 0);
+                NativeImage.AddRef(image);
             }
             this.ResetBitmapV4Info();
             this.m_ImageGrey.Reset(image);
@@ -1160,7 +1160,7 @@ namespace BRAROZO.X4D.Imaging {
                     result = 0;
                 }
                 else {
-                    result = Module1.tu(pImage);
+                    result = NativeImage.GetWidth(pImage);
                 }
                 return result;
             }
@@ -1174,7 +1174,7 @@ namespace BRAROZO.X4D.Imaging {
                     result = 0;
                 }
                 else {
-                    result = Module1.ts(pImage);
+                    result = NativeImage.GetHeight(pImage);
                 }
                 return result;
             }
@@ -1182,19 +1182,19 @@ namespace BRAROZO.X4D.Imaging {
         
         public override double XResolution {
             get {
-                return Module1.mb(this.m_ImageColor);
+                return NativeImage.GetXResolution(this.m_ImageColor);
             }
             set {
-                Module1.kx(this.m_ImageColor, value);
+                NativeImage.SetXResolution(this.m_ImageColor, value);
             }
         }
         
         public override double YResolution {
             get {
-                return Module1.mc(this.m_ImageColor);
+                return NativeImage.GetYResolution(this.m_ImageColor);
             }
             set {
-                Module1.la(this.m_ImageColor, value);
+                NativeImage.SetYResolution(this.m_ImageColor, value);
             }
         }
         
@@ -1202,7 +1202,7 @@ namespace BRAROZO.X4D.Imaging {
         /// The values are narrowed to float, as in ImageBin.
         /// </summary>
         public override unsafe void OverwriteImageResolution(double xResolution, double yResolution) {
-            Module1.tn(this.m_ImageColor.ObtainNative(), ((float)(xResolution)), ((float)(yResolution)));
+            NativeImage.OverwriteResolution(this.m_ImageColor.ObtainNative(), ((float)(xResolution)), ((float)(yResolution)));
         }
         
         public override unsafe IntPtr HImage {
@@ -1226,7 +1226,7 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe int Stride {
             get {
                 if ((this.m_ImageColor.GetNative() != null)) {
-                    return Module1.up(this.m_ImageColor.GetNative());
+                    return NativeImage.GetStride(this.m_ImageColor.GetNative());
                 }
                 else {
                     return 0;
@@ -1238,7 +1238,7 @@ namespace BRAROZO.X4D.Imaging {
             get {
                 if ((this.m_ImageColor.GetNative() != null)) {
                     CIImageColour* pImage = this.m_ImageColor.GetNative();
-                    return new IntPtr(Module1.um(pImage));
+                    return new IntPtr(NativeImage.GetPixels(pImage));
                 }
                 else {
                     return IntPtr.Zero;
@@ -1310,7 +1310,7 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         internal unsafe void Assign(CIImageColour* image) {
             if ((image != null)) {
-                Module1.uw(image, 0);
+                NativeImage.AddRef(image);
             }
             this.ResetBitmapV4Info();
             this.m_ImageColor.Reset(image);

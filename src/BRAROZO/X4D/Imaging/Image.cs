@@ -112,19 +112,19 @@ namespace BRAROZO.X4D.Imaging {
         
         public override double XResolution {
             get {
-                return (this.m_ImageType == ImageType.ImageBin) ? Module1.lv(this.m_ImageBin) 
-                    : (this.m_ImageType == ImageType.ImageGrey) ? Module1.mk(this.m_ImageGrey) : Module1.mb(this.m_ImageColor);
+                return (this.m_ImageType == ImageType.ImageBin) ? NativeImage.GetXResolution(this.m_ImageBin) 
+                    : (this.m_ImageType == ImageType.ImageGrey) ? NativeImage.GetXResolution(this.m_ImageGrey) : NativeImage.GetXResolution(this.m_ImageColor);
             }
             set {
                 if ((this.m_ImageType == ImageType.ImageBin)) {
-                    Module1.kv(this.m_ImageBin, value);
+                    NativeImage.SetXResolution(this.m_ImageBin, value);
                 }
                 else {
                     if ((this.m_ImageType == ImageType.ImageGrey)) {
-                        Module1.kw(this.m_ImageGrey, value);
+                        NativeImage.SetXResolution(this.m_ImageGrey, value);
                     }
                     else {
-                        Module1.kx(this.m_ImageColor, value);
+                        NativeImage.SetXResolution(this.m_ImageColor, value);
                     }
                 }
             }
@@ -132,19 +132,19 @@ namespace BRAROZO.X4D.Imaging {
         
         public override double YResolution {
             get {
-                return (this.m_ImageType == ImageType.ImageBin) ? Module1.lw(this.m_ImageBin) 
-                    : (this.m_ImageType == ImageType.ImageGrey) ? Module1.ml(this.m_ImageGrey) : Module1.mc(this.m_ImageColor);
+                return (this.m_ImageType == ImageType.ImageBin) ? NativeImage.GetYResolution(this.m_ImageBin) 
+                    : (this.m_ImageType == ImageType.ImageGrey) ? NativeImage.GetYResolution(this.m_ImageGrey) : NativeImage.GetYResolution(this.m_ImageColor);
             }
             set {
                 if ((this.m_ImageType == ImageType.ImageBin)) {
-                    Module1.ky(this.m_ImageBin, value);
+                    NativeImage.SetYResolution(this.m_ImageBin, value);
                 }
                 else {
                     if ((this.m_ImageType == ImageType.ImageGrey)) {
-                        Module1.kz(this.m_ImageGrey, value);
+                        NativeImage.SetYResolution(this.m_ImageGrey, value);
                     }
                     else {
-                        Module1.la(this.m_ImageColor, value);
+                        NativeImage.SetYResolution(this.m_ImageColor, value);
                     }
                 }
             }
@@ -155,15 +155,15 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         public override unsafe void OverwriteImageResolution(double xResolution, double yResolution) {
             if ((this.m_ImageType == ImageType.ImageBin)) {
-                Module1.tq(this.ObtainNativeBin(), ((float)(xResolution)), ((float)(yResolution)));
+                NativeImage.OverwriteResolution(this.ObtainNativeBin(), ((float)(xResolution)), ((float)(yResolution)));
             }
             else {
                 if ((this.m_ImageType == ImageType.ImageGrey)) {
-                    Module1.to(this.ObtainNativeGrey(), ((float)(xResolution)), ((float)(yResolution)));
+                    NativeImage.OverwriteResolution(this.ObtainNativeGrey(), ((float)(xResolution)), ((float)(yResolution)));
                 }
                 else {
                     if ((this.m_ImageType == ImageType.ImageColor)) {
-                        Module1.tn(this.ObtainNativeColor(), ((float)(xResolution)), ((float)(yResolution)));
+                        NativeImage.OverwriteResolution(this.ObtainNativeColor(), ((float)(xResolution)), ((float)(yResolution)));
                     }
                     else {
                         this.ThrowInvalidInternalFormat();

@@ -37,7 +37,7 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         internal unsafe void Assign(CIImage* image) {
             if ((image != null)) {
-                Module1.uy(image, 0);
+                NativeImage.AddRef(image);
             }
             this.ResetBitmapV4Info();
             this.m_ImageBin.Reset(image);
