@@ -172,21 +172,15 @@ namespace BRAROZO.X4D.Imaging {
             get {
                 ImageType type = this.ImageType;
                 if ((type == ImageType.ImageBin)) {
-                    BinNativeHolder pWrapper = this.m_ImageBin;
-                    IntPtr pImage = new IntPtr(pWrapper.GetNative());
-                    return pImage;
+                    return new IntPtr(this.m_ImageBin.GetNative());
                 }
                 else {
                     if ((type == ImageType.ImageGrey)) {
-                        GreyNativeHolder pWrapper = this.m_ImageGrey;
-                        IntPtr pImage = new IntPtr(pWrapper.GetNative());
-                        return pImage;
+                        return new IntPtr(this.m_ImageGrey.GetNative());
                     }
                     else {
                         if ((type == ImageType.ImageColor)) {
-                            ColorNativeHolder pWrapper = this.m_ImageColor;
-                            IntPtr pImage = new IntPtr(pWrapper.GetNative());
-                            return pImage;
+                            return new IntPtr(this.m_ImageColor.GetNative());
                         }
                         else {
                             return IntPtr.Zero;
@@ -249,18 +243,15 @@ namespace BRAROZO.X4D.Imaging {
             get {
                 ImageType type = this.ImageType;
                 if (((type == ImageType.ImageBin) && (this.m_ImageBin.GetNative() != null))) {
-                    CIImage* pImage = this.m_ImageBin.GetNative();
-                    return new IntPtr(NativeImage.GetPixels(pImage));
+                    return new IntPtr(NativeImage.GetPixels(this.m_ImageBin.GetNative()));
                 }
                 else {
                     if (((type == ImageType.ImageGrey) && (this.m_ImageGrey.GetNative() != null))) {
-                        CIImageGrey* pImage = this.m_ImageGrey.GetNative();
-                        return new IntPtr(NativeImage.GetPixels(pImage));
+                        return new IntPtr(NativeImage.GetPixels(this.m_ImageGrey.GetNative()));
                     }
                     else {
                         if (((type == ImageType.ImageColor) && (this.m_ImageColor.GetNative() != null))) {
-                            CIImageColour* pImage = this.m_ImageColor.GetNative();
-                            return new IntPtr(NativeImage.GetPixels(pImage));
+                            return new IntPtr(NativeImage.GetPixels(this.m_ImageColor.GetNative()));
                         }
                         else {
                             return IntPtr.Zero;
@@ -355,9 +346,9 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe void Reset() {
             this.ResetBitmapV4Info();
             this.m_ImageType = ImageType.ImageNone;
-            this.m_ImageBin.Reset(((CIImage*)(0)));
-            this.m_ImageGrey.Reset(((CIImageGrey*)(0)));
-            this.m_ImageColor.Reset(((CIImageColour*)(0)));
+            this.m_ImageBin.Reset(null);
+            this.m_ImageGrey.Reset(null);
+            this.m_ImageColor.Reset(null);
         }
         
         /// <summary>
@@ -371,9 +362,8 @@ namespace BRAROZO.X4D.Imaging {
                 this.SetPixelBuffer(format, buffer, width, height, resolutionX, resolutionY);
             }
             finally {
-                IDisposable disposableResource = buffer;
-                if ((disposableResource != null)) {
-                    disposableResource.Dispose();
+                if ((buffer != null)) {
+                    buffer.Dispose();
                 }
             }
         }
@@ -402,9 +392,8 @@ namespace BRAROZO.X4D.Imaging {
                 ret = buffer.CopyArray();
             }
             finally {
-                IDisposable disposableResource = buffer;
-                if ((disposableResource != null)) {
-                    disposableResource.Dispose();
+                if ((buffer != null)) {
+                    buffer.Dispose();
                 }
             }
             return ret;
@@ -442,7 +431,7 @@ namespace BRAROZO.X4D.Imaging {
                 return detector.FileFormat;
             }
             finally {
-                ((IDisposable)(detector)).Dispose();
+                detector.Dispose();
             }
         }
         
@@ -466,8 +455,8 @@ namespace BRAROZO.X4D.Imaging {
             // The other two holders are cleared so that only the colour holder is live.
             this.ResetBitmapV4Info();
             this.m_ImageType = ImageType.ImageColor;
-            this.m_ImageBin.Reset(((CIImage*)(0)));
-            this.m_ImageGrey.Reset(((CIImageGrey*)(0)));
+            this.m_ImageBin.Reset(null);
+            this.m_ImageGrey.Reset(null);
             this.m_ImageColor.Reset(image);
             // The coherence check runs last, after the type and all three holders agree.
             this.DebugCheckCoherence();
@@ -479,9 +468,9 @@ namespace BRAROZO.X4D.Imaging {
             }
             this.ResetBitmapV4Info();
             this.m_ImageType = ImageType.ImageGrey;
-            this.m_ImageBin.Reset(((CIImage*)(0)));
+            this.m_ImageBin.Reset(null);
             this.m_ImageGrey.Reset(image);
-            this.m_ImageColor.Reset(((CIImageColour*)(0)));
+            this.m_ImageColor.Reset(null);
             this.DebugCheckCoherence();
         }
         
@@ -492,8 +481,8 @@ namespace BRAROZO.X4D.Imaging {
             this.ResetBitmapV4Info();
             this.m_ImageType = ImageType.ImageBin;
             this.m_ImageBin.Reset(image);
-            this.m_ImageGrey.Reset(((CIImageGrey*)(0)));
-            this.m_ImageColor.Reset(((CIImageColour*)(0)));
+            this.m_ImageGrey.Reset(null);
+            this.m_ImageColor.Reset(null);
             this.DebugCheckCoherence();
         }
         
@@ -578,9 +567,8 @@ namespace BRAROZO.X4D.Imaging {
         /// Safe to call repeatedly: a null m_BMI is skipped and the field always ends as null.
         /// </summary>
         private void ResetBitmapV4Info() {
-            IDisposable infoDisposable = this.m_BMI;
-            if ((infoDisposable != null)) {
-                infoDisposable.Dispose();
+            if ((this.m_BMI != null)) {
+                this.m_BMI.Dispose();
             }
             this.m_BMI = null;
         }
@@ -602,14 +590,14 @@ namespace BRAROZO.X4D.Imaging {
                     }
                     finally {
                         try {
-                            ((IDisposable)(this.m_ImageColor)).Dispose();
+                            this.m_ImageColor.Dispose();
                         }
                         finally {
                             try {
-                                ((IDisposable)(this.m_ImageGrey)).Dispose();
+                                this.m_ImageGrey.Dispose();
                             }
                             finally {
-                                ((IDisposable)(this.m_ImageBin)).Dispose();
+                                this.m_ImageBin.Dispose();
                             }
                         }
                     }
@@ -643,7 +631,7 @@ namespace BRAROZO.X4D.Imaging {
         /// </summary>
         public override unsafe void Reset() {
             this.ResetBitmapV4Info();
-            this.m_ImageBin.Reset(((CIImage*)(0)));
+            this.m_ImageBin.Reset(null);
         }
         
         /// <summary>
@@ -725,9 +713,7 @@ namespace BRAROZO.X4D.Imaging {
         
         public override unsafe IntPtr HImage {
             get {
-                BinNativeHolder pWrapper = this.m_ImageBin;
-                IntPtr pImage = new IntPtr(pWrapper.GetNative());
-                return pImage;
+                return new IntPtr(this.m_ImageBin.GetNative());
             }
             // The raw pointer is taken over through Assign. A zero IntPtr leaves the image empty.
             set {
@@ -772,8 +758,7 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe IntPtr BackBuffer {
             get {
                 if ((this.m_ImageBin.GetNative() != null)) {
-                    CIImage* pImage = this.m_ImageBin.GetNative();
-                    return new IntPtr(NativeImage.GetPixels(pImage));
+                    return new IntPtr(NativeImage.GetPixels(this.m_ImageBin.GetNative()));
                 }
                 else {
                     return IntPtr.Zero;
@@ -804,9 +789,8 @@ namespace BRAROZO.X4D.Imaging {
                 ret = buffer.CopyArray();
             }
             finally {
-                IDisposable disposableResource = buffer;
-                if ((disposableResource != null)) {
-                    disposableResource.Dispose();
+                if ((buffer != null)) {
+                    buffer.Dispose();
                 }
             }
             return ret;
@@ -845,9 +829,8 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         private void ResetBitmapV4Info() {
-            IDisposable infoDisposable = this.m_BMI;
-            if ((infoDisposable != null)) {
-                infoDisposable.Dispose();
+            if ((this.m_BMI != null)) {
+                this.m_BMI.Dispose();
             }
             this.m_BMI = null;
         }
@@ -867,7 +850,7 @@ namespace BRAROZO.X4D.Imaging {
                         base.Dispose(true);
                     }
                     finally {
-                        ((IDisposable)(this.m_ImageBin)).Dispose();
+                        this.m_ImageBin.Dispose();
                     }
                 }
             }
@@ -894,7 +877,7 @@ namespace BRAROZO.X4D.Imaging {
         
         public override unsafe void Reset() {
             this.ResetBitmapV4Info();
-            this.m_ImageGrey.Reset(((CIImageGrey*)(0)));
+            this.m_ImageGrey.Reset(null);
         }
         
         public override bool IsEmpty {
@@ -972,9 +955,7 @@ namespace BRAROZO.X4D.Imaging {
         
         public override unsafe IntPtr HImage {
             get {
-                GreyNativeHolder pWrapper = this.m_ImageGrey;
-                IntPtr pImage = new IntPtr(pWrapper.GetNative());
-                return pImage;
+                return new IntPtr(this.m_ImageGrey.GetNative());
             }
             set {
                 CIImageGrey* pImage = ((CIImageGrey*)(value.ToPointer()));
@@ -1008,8 +989,7 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe IntPtr BackBuffer {
             get {
                 if ((this.m_ImageGrey.GetNative() != null)) {
-                    CIImageGrey* pImage = this.m_ImageGrey.GetNative();
-                    return new IntPtr(NativeImage.GetPixels(pImage));
+                    return new IntPtr(NativeImage.GetPixels(this.m_ImageGrey.GetNative()));
                 }
                 else {
                     return IntPtr.Zero;
@@ -1044,9 +1024,8 @@ namespace BRAROZO.X4D.Imaging {
                 ret = buffer.CopyArray();
             }
             finally {
-                IDisposable disposableResource = buffer;
-                if ((disposableResource != null)) {
-                    disposableResource.Dispose();
+                if ((buffer != null)) {
+                    buffer.Dispose();
                 }
             }
             return ret;
@@ -1084,9 +1063,8 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         private void ResetBitmapV4Info() {
-            IDisposable infoDisposable = this.m_BMI;
-            if ((infoDisposable != null)) {
-                infoDisposable.Dispose();
+            if ((this.m_BMI != null)) {
+                this.m_BMI.Dispose();
             }
             this.m_BMI = null;
         }
@@ -1102,7 +1080,7 @@ namespace BRAROZO.X4D.Imaging {
                         base.Dispose(true);
                     }
                     finally {
-                        ((IDisposable)(this.m_ImageGrey)).Dispose();
+                        this.m_ImageGrey.Dispose();
                     }
                 }
             }
@@ -1129,7 +1107,7 @@ namespace BRAROZO.X4D.Imaging {
         
         public override unsafe void Reset() {
             this.ResetBitmapV4Info();
-            this.m_ImageColor.Reset(((CIImageColour*)(0)));
+            this.m_ImageColor.Reset(null);
         }
         
         public override bool IsEmpty {
@@ -1207,9 +1185,7 @@ namespace BRAROZO.X4D.Imaging {
         
         public override unsafe IntPtr HImage {
             get {
-                ColorNativeHolder pWrapper = this.m_ImageColor;
-                IntPtr pImage = new IntPtr(pWrapper.GetNative());
-                return pImage;
+                return new IntPtr(this.m_ImageColor.GetNative());
             }
             set {
                 CIImageColour* pImage = ((CIImageColour*)(value.ToPointer()));
@@ -1237,8 +1213,7 @@ namespace BRAROZO.X4D.Imaging {
         public override unsafe IntPtr BackBuffer {
             get {
                 if ((this.m_ImageColor.GetNative() != null)) {
-                    CIImageColour* pImage = this.m_ImageColor.GetNative();
-                    return new IntPtr(NativeImage.GetPixels(pImage));
+                    return new IntPtr(NativeImage.GetPixels(this.m_ImageColor.GetNative()));
                 }
                 else {
                     return IntPtr.Zero;
@@ -1280,9 +1255,8 @@ namespace BRAROZO.X4D.Imaging {
                 ret = buffer.CopyArray();
             }
             finally {
-                IDisposable disposableResource = buffer;
-                if ((disposableResource != null)) {
-                    disposableResource.Dispose();
+                if ((buffer != null)) {
+                    buffer.Dispose();
                 }
             }
             return ret;
@@ -1332,9 +1306,8 @@ namespace BRAROZO.X4D.Imaging {
         }
         
         private void ResetBitmapV4Info() {
-            IDisposable infoDisposable = this.m_BMI;
-            if ((infoDisposable != null)) {
-                infoDisposable.Dispose();
+            if ((this.m_BMI != null)) {
+                this.m_BMI.Dispose();
             }
             this.m_BMI = null;
         }
@@ -1350,7 +1323,7 @@ namespace BRAROZO.X4D.Imaging {
                         base.Dispose(true);
                     }
                     finally {
-                        ((IDisposable)(this.m_ImageColor)).Dispose();
+                        this.m_ImageColor.Dispose();
                     }
                 }
             }
@@ -1370,11 +1343,11 @@ namespace BRAROZO.X4D.Imaging {
         private unsafe BRAROZO.X4D.Imaging.CECCharBuffer* m_Native;
         
         public unsafe NativeCharBuffer() {
-            this.m_Native = ((BRAROZO.X4D.Imaging.CECCharBuffer*)(0));
+            this.m_Native = null;
         }
         
         public unsafe void Reset() {
-            this.Reset(((BRAROZO.X4D.Imaging.CECCharBuffer*)(0)));
+            this.Reset(null);
         }
         
         public unsafe BRAROZO.X4D.Imaging.CECCharBuffer* GetNative() {
@@ -1387,10 +1360,10 @@ namespace BRAROZO.X4D.Imaging {
         [HandleProcessCorruptedStateExceptions()]
         protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing) {
             if (disposing) {
-                this.Reset(((BRAROZO.X4D.Imaging.CECCharBuffer*)(0)));
+                this.Reset(null);
             }
             else {
-                this.Reset(((BRAROZO.X4D.Imaging.CECCharBuffer*)(0)));
+                this.Reset(null);
             }
         }
         

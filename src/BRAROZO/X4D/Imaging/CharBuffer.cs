@@ -133,7 +133,7 @@ namespace BRAROZO.X4D.Imaging
 				}
 				finally
 				{
-                    ((IDisposable)m_CharBuffer).Dispose();
+                    m_CharBuffer.Dispose();
 				}
 			}
 			else

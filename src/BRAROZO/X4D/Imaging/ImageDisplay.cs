@@ -59,10 +59,9 @@ namespace BRAROZO.X4D.Imaging
 
         private void ReleaseManaged()
         {
-            IDisposable image = this.m_Image;
-            if (image != null)
+            if (this.m_Image != null)
             {
-                image.Dispose();
+                this.m_Image.Dispose();
             }
             this.CleanupDisplayResNoExcept();
         }
@@ -101,7 +100,7 @@ namespace BRAROZO.X4D.Imaging
         private unsafe void CleanupDisplayResNoExcept()
         {
             this.SetEmptyDisplay();
-            NativeMethods.Free((void*) this.m_BMI);
+            NativeMethods.Free(this.m_BMI);
             this.m_BMI = null;
             if (this.m_VirtualDC != null)
             {
@@ -110,7 +109,7 @@ namespace BRAROZO.X4D.Imaging
             this.m_VirtualDC = null;
             if (this.m_Brush != null)
             {
-                DeleteObject((void*) this.m_Brush);
+                DeleteObject(this.m_Brush);
             }
             this.m_Brush = null;
         }
@@ -122,7 +121,7 @@ namespace BRAROZO.X4D.Imaging
         {
             if (this.m_VisibleBmp != null)
             {
-                DeleteObject((void*) this.m_VisibleBmp);
+                DeleteObject(this.m_VisibleBmp);
             }
             this.m_VisibleBmp = null;
         }

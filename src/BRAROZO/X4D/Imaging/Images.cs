@@ -111,7 +111,7 @@ namespace BRAROZO.X4D.Imaging
             {
                 if (detector != null)
                 {
-                    ((IDisposable) detector).Dispose();
+                    detector.Dispose();
                 }
             }
         }
@@ -163,7 +163,7 @@ namespace BRAROZO.X4D.Imaging
             {
                 if (buffer2 != null)
                 {
-                    ((IDisposable) buffer2).Dispose();
+                    buffer2.Dispose();
                 }
             }
             return buffer;
@@ -184,22 +184,22 @@ namespace BRAROZO.X4D.Imaging
 
         public void Read(string filePath)
         {
-            this.Read(filePath, (MultipageReadWriteReport) null);
+            this.Read(filePath, null);
         }
 
         public void ReadFromFile(string filePath)
         {
-            this.Read(filePath, (MultipageReadWriteReport) null);
+            this.Read(filePath, null);
         }
 
         public void ReadFromBuffer(CharBuffer buffer)
         {
-            this.Read(buffer, (MultipageReadWriteReport) null);
+            this.Read(buffer, null);
         }
 
         public void Read(CharBuffer tiffBuffer)
         {
-            this.Read(tiffBuffer, (MultipageReadWriteReport) null);
+            this.Read(tiffBuffer, null);
         }
 
         /// <summary>
@@ -211,13 +211,13 @@ namespace BRAROZO.X4D.Imaging
             try
             {
                 buffer = new CharBuffer(tiffBuffer);
-                this.Read(buffer, (MultipageReadWriteReport) null);
+                this.Read(buffer, null);
             }
             finally
             {
                 if (buffer != null)
                 {
-                    ((IDisposable) buffer).Dispose();
+                    buffer.Dispose();
                 }
             }
         }
@@ -234,7 +234,7 @@ namespace BRAROZO.X4D.Imaging
             {
                 if (buffer != null)
                 {
-                    ((IDisposable) buffer).Dispose();
+                    buffer.Dispose();
                 }
             }
         }

@@ -112,7 +112,7 @@ namespace BRAROZO.X4D.Imaging
             if (image == null)
             {
                 image = new Image();
-                this.m_Images[pageIndex] = (ImageBase) image;
+                this.m_Images[pageIndex] = image;
             }
             if (ImageBase.IsNullOrEmpty(image))
             {

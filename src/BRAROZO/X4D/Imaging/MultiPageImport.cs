@@ -78,7 +78,7 @@ namespace BRAROZO.X4D.Imaging
             if (this.m_Tiff != null)
             {
                 NativeMethods.CloseTiff(this.m_Tiff);
-                NativeMethods.Delete((void*) this.m_Tiff, 8UL);
+                NativeMethods.Delete(this.m_Tiff, 8UL);
             }
             this.m_Tiff = null;
         }
