@@ -161,71 +161,69 @@ namespace BRAROZO.X4D.Imaging
         {
             if (((this.m_Image != null) ? this.m_Image.Width : 0) > 0)
             {
-                int num2;
+                int imageHeight;
                 ImageBase image = this.m_Image;
                 if (image == null)
                 {
-                    num2 = 0;
+                    imageHeight = 0;
                 }
                 else
                 {
-                    num2 = image.Height;
+                    imageHeight = image.Height;
                 }
-                if (num2 > 0)
+                if (imageHeight > 0)
                 {
-                    int num3 = this.m_DisplayHeight;
-                    if (num3 > 0)
+                    int displayHeight = this.m_DisplayHeight;
+                    if (displayHeight > 0)
                     {
-                        int num5 = this.m_DisplayWidth;
-                        if (num5 > 0)
+                        int displayWidth = this.m_DisplayWidth;
+                        if (displayWidth > 0)
                         {
-                            double num7;
-                            double num12;
+                            double factorX;
+                            double factorY;
                             if (this.m_ZoomActive)
                             {
-                                double num4;
-                                num4 = this.m_Zoom;
-                                num7 = num4;
-                                num12 = num4;
+                                factorX = this.m_Zoom;
+                                factorY = this.m_Zoom;
                             }
                             else
                             {
-                                double num6 = ((double) num5) / ((double) this.m_Image.Width);
-                                double num8 = ((double) num3) / ((double) this.m_Image.Height);
+                                double scaleX = ((double) displayWidth) / this.m_Image.Width;
+                                double scaleY = ((double) displayHeight) / this.m_Image.Height;
                                 switch (this.m_ImageFit)
                                 {
                                     case ImageFit.FitNone:
-                                        num6 = 1.0;
-                                        num8 = 1.0;
+                                        scaleX = 1.0;
+                                        scaleY = 1.0;
                                         break;
 
                                     case ImageFit.FitWidth:
-                                        num8 = num6;
+                                        scaleY = scaleX;
                                         break;
 
                                     case ImageFit.FitHeight:
-                                        num6 = num8;
+                                        scaleX = scaleY;
                                         break;
 
                                     case ImageFit.FitMaxDimension:
-                                        if (num6 >= num8)
+                                        if (scaleX >= scaleY)
                                         {
-                                            num6 = num8;
+                                            scaleX = scaleY;
                                         }
                                         else
                                         {
-                                            num8 = num6;
+                                            scaleY = scaleX;
                                         }
                                         break;
 
                                     case ImageFit.FitMinDimension:
-                                        if (num6 > num8)
+                                        if (scaleX > scaleY)
                                         {
-                                            num8 = num6;
+                                            scaleY = scaleX;
                                         }
                                         else
                                         {
-                                            num6 = num8;
+                                            scaleX = scaleY;
                                         }
                                         break;
 
@@ -233,14 +231,14 @@ namespace BRAROZO.X4D.Imaging
                                         break;
 
                                     default:
-                                        num6 = 1.0;
-                                        num8 = 1.0;
+                                        scaleX = 1.0;
+                                        scaleY = 1.0;
                                         break;
                                 }
-                                num7 = num6;
-                                num12 = num8;
+                                factorX = scaleX;
+                                factorY = scaleY;
                             }
-                            return new Double2D(num7, num12);
+                            return new Double2D(factorX, factorY);
                         }
                     }
                 }
@@ -259,34 +257,33 @@ namespace BRAROZO.X4D.Imaging
         /// </summary>
         public Int2D PointToDisplay(int imageX, int imageY)
         {
-            int num2;
-            int num3;
+            int imageWidth;
+            int imageHeight;
             ImageBase image = this.m_Image;
             if (image == null)
             {
-                num2 = 0;
+                imageWidth = 0;
             }
             else
             {
-                num2 = image.Width;
+                imageWidth = image.Width;
             }
-            ImageBase base3 = this.m_Image;
-            if (base3 == null)
+            if (image == null)
             {
-                num3 = 0;
+                imageHeight = 0;
             }
             else
             {
-                num3 = base3.Height;
+                imageHeight = image.Height;
             }
-            double num4 = 1.0;
-            double num5 = 1.0;
-            if ((num2 > 0) && (num3 > 0))
+            double scaleX = 1.0;
+            double scaleY = 1.0;
+            if ((imageWidth > 0) && (imageHeight > 0))
             {
-                num4 = ((double) this.m_BitmapWidth) / ((double) num2);
-                num5 = ((double) this.m_BitmapHeight) / ((double) num3);
+                scaleX = ((double) this.m_BitmapWidth) / imageWidth;
+                scaleY = ((double) this.m_BitmapHeight) / imageHeight;
             }
-            return new Int2D(((int) Math.Floor((imageX * num4) + 0.5)) + this.m_BitmapOffsetX, ((int) Math.Floor((imageY * num5) + 0.5)) + this.m_BitmapOffsetY);
+            return new Int2D(((int) Math.Floor((imageX * scaleX) + 0.5)) + this.m_BitmapOffsetX, ((int) Math.Floor((imageY * scaleY) + 0.5)) + this.m_BitmapOffsetY);
         }
 
         public Int2D PointToImage(Int2D displayPoint)
@@ -301,42 +298,41 @@ namespace BRAROZO.X4D.Imaging
         /// </summary>
         public Int2D PointToImage(int displayX, int displayY)
         {
-            int num3;
-            int num4;
+            int imageHeight;
+            int imageWidth;
             ImageBase image = this.m_Image;
             if (image == null)
             {
-                num4 = 0;
+                imageWidth = 0;
             }
             else
             {
-                num4 = image.Width;
+                imageWidth = image.Width;
             }
-            ImageBase base3 = this.m_Image;
-            if (base3 == null)
+            if (image == null)
             {
-                num3 = 0;
+                imageHeight = 0;
             }
             else
             {
-                num3 = base3.Height;
+                imageHeight = image.Height;
             }
-            double num5 = 1.0;
-            double num6 = 1.0;
-            if ((num4 > 0) && (num3 > 0))
+            double scaleX = 1.0;
+            double scaleY = 1.0;
+            if ((imageWidth > 0) && (imageHeight > 0))
             {
-                int num2 = this.m_BitmapWidth;
-                if (num2 > 0)
+                int bitmapWidth = this.m_BitmapWidth;
+                if (bitmapWidth > 0)
                 {
-                    int num = this.m_BitmapHeight;
-                    if (num > 0)
+                    int bitmapHeight = this.m_BitmapHeight;
+                    if (bitmapHeight > 0)
                     {
-                        num5 = ((double) num2) / ((double) num4);
-                        num6 = ((double) num) / ((double) num3);
+                        scaleX = ((double) bitmapWidth) / imageWidth;
+                        scaleY = ((double) bitmapHeight) / imageHeight;
                     }
                 }
             }
-            return new Int2D((int) Math.Floor(((displayX - this.m_BitmapOffsetX) / num5) + 0.5), (int) Math.Floor(((displayY - this.m_BitmapOffsetY) / num6) + 0.5));
+            return new Int2D((int) Math.Floor(((displayX - this.m_BitmapOffsetX) / scaleX) + 0.5), (int) Math.Floor(((displayY - this.m_BitmapOffsetY) / scaleY) + 0.5));
         }
 
         /// <summary>
@@ -346,35 +342,34 @@ namespace BRAROZO.X4D.Imaging
         /// </summary>
         public System.Windows.Int32Rect RectToDisplay(System.Windows.Int32Rect rectImage)
         {
-            int num2;
-            int num3;
+            int imageHeight;
+            int imageWidth;
             ImageBase image = this.m_Image;
             if (image == null)
             {
-                num3 = 0;
+                imageWidth = 0;
             }
             else
             {
-                num3 = image.Width;
+                imageWidth = image.Width;
             }
-            ImageBase base3 = this.m_Image;
-            if (base3 == null)
+            if (image == null)
             {
-                num2 = 0;
+                imageHeight = 0;
             }
             else
             {
-                num2 = base3.Height;
+                imageHeight = image.Height;
             }
-            double num4 = 1.0;
-            double num5 = 1.0;
-            if ((num3 > 0) && (num2 > 0))
+            double scaleX = 1.0;
+            double scaleY = 1.0;
+            if ((imageWidth > 0) && (imageHeight > 0))
             {
-                num4 = ((double) this.m_BitmapWidth) / ((double) num3);
-                num5 = ((double) this.m_BitmapHeight) / ((double) num2);
+                scaleX = ((double) this.m_BitmapWidth) / imageWidth;
+                scaleY = ((double) this.m_BitmapHeight) / imageHeight;
             }
-            int num = (int) Math.Floor((rectImage.X * num4) + 0.5);
-            return new System.Windows.Int32Rect(this.m_BitmapOffsetX + num, this.m_BitmapOffsetY + ((int) Math.Floor((rectImage.Y * num5) + 0.5)), ((int) Math.Floor(((rectImage.X + rectImage.Width) * num4) + 0.5)) - num, ((int) Math.Floor(((rectImage.Y + rectImage.Height) * num5) + 0.5)) - ((int) Math.Floor((rectImage.Y * num5) + 0.5)));
+            int left = (int) Math.Floor((rectImage.X * scaleX) + 0.5);
+            return new System.Windows.Int32Rect(this.m_BitmapOffsetX + left, this.m_BitmapOffsetY + ((int) Math.Floor((rectImage.Y * scaleY) + 0.5)), ((int) Math.Floor(((rectImage.X + rectImage.Width) * scaleX) + 0.5)) - left, ((int) Math.Floor(((rectImage.Y + rectImage.Height) * scaleY) + 0.5)) - ((int) Math.Floor((rectImage.Y * scaleY) + 0.5)));
         }
 
         /// <summary>
@@ -383,38 +378,37 @@ namespace BRAROZO.X4D.Imaging
         /// </summary>
         public System.Windows.Int32Rect RectToImage(System.Windows.Int32Rect rectDisplay)
         {
-            int num2;
-            int num3;
+            int imageHeight;
+            int imageWidth;
             ImageBase image = this.m_Image;
             if (image == null)
             {
-                num3 = 0;
+                imageWidth = 0;
             }
             else
             {
-                num3 = image.Width;
+                imageWidth = image.Width;
             }
-            ImageBase base3 = this.m_Image;
-            if (base3 == null)
+            if (image == null)
             {
-                num2 = 0;
+                imageHeight = 0;
             }
             else
             {
-                num2 = base3.Height;
+                imageHeight = image.Height;
             }
-            double num4 = 1.0;
-            double num5 = 1.0;
-            if ((num3 > 0) && (num2 > 0) && (this.m_BitmapWidth > 0) && (this.m_BitmapHeight > 0))
+            double scaleX = 1.0;
+            double scaleY = 1.0;
+            if ((imageWidth > 0) && (imageHeight > 0) && (this.m_BitmapWidth > 0) && (this.m_BitmapHeight > 0))
             {
-                num4 = ((double) this.m_BitmapWidth) / ((double) num3);
-                num5 = ((double) this.m_BitmapHeight) / ((double) num2);
+                scaleX = ((double) this.m_BitmapWidth) / imageWidth;
+                scaleY = ((double) this.m_BitmapHeight) / imageHeight;
             }
-            int num6 = (int) Math.Floor(((rectDisplay.X - this.m_BitmapOffsetX) / num4) + 0.5);
-            int num7 = (int) Math.Floor(((rectDisplay.Y - this.m_BitmapOffsetY) / num5) + 0.5);
-            int num8 = (int) Math.Floor((((rectDisplay.X + rectDisplay.Width) - this.m_BitmapOffsetX) / num4) + 0.5);
-            int num9 = (int) Math.Floor((((rectDisplay.Y + rectDisplay.Height) - this.m_BitmapOffsetY) / num5) + 0.5);
-            return new System.Windows.Int32Rect(num6, num7, num8 - num6, num9 - num7);
+            int left = (int) Math.Floor(((rectDisplay.X - this.m_BitmapOffsetX) / scaleX) + 0.5);
+            int top = (int) Math.Floor(((rectDisplay.Y - this.m_BitmapOffsetY) / scaleY) + 0.5);
+            int right = (int) Math.Floor((((rectDisplay.X + rectDisplay.Width) - this.m_BitmapOffsetX) / scaleX) + 0.5);
+            int bottom = (int) Math.Floor((((rectDisplay.Y + rectDisplay.Height) - this.m_BitmapOffsetY) / scaleY) + 0.5);
+            return new System.Windows.Int32Rect(left, top, right - left, bottom - top);
         }
 
         public Image Image =>
@@ -479,17 +473,17 @@ namespace BRAROZO.X4D.Imaging
         {
             get
             {
-                int num;
+                int bitsPerPixel;
                 Image image = this.m_Image;
                 if (image == null)
                 {
-                    num = 0;
+                    bitsPerPixel = 0;
                 }
                 else
                 {
-                    num = image.BitsPerPixel;
+                    bitsPerPixel = image.BitsPerPixel;
                 }
-                return num;
+                return bitsPerPixel;
             }
         }
 
@@ -522,29 +516,28 @@ namespace BRAROZO.X4D.Imaging
                     int width;
                     int height;
                     this.m_ZoomActive = true;
-                    ImageBase image1 = this.m_Image;
-                    if (image1 == null)
+                    ImageBase image = this.m_Image;
+                    if (image == null)
                     {
                         width = 0;
                     }
                     else
                     {
-                        width = image1.Width;
+                        width = image.Width;
                     }
-                    ImageBase base3 = this.m_Image;
-                    if (base3 == null)
+                    if (image == null)
                     {
                         height = 0;
                     }
                     else
                     {
-                        height = base3.Height;
+                        height = image.Height;
                     }
                     if ((width > 0) && (height > 0))
                     {
-                        double num = ((double) this.m_BitmapWidth) / ((double) width);
-                        double num2 = ((double) this.m_BitmapHeight) / ((double) height);
-                        this.m_Zoom = (num <= num2) ? num2 : num;
+                        double scaleX = ((double) this.m_BitmapWidth) / width;
+                        double scaleY = ((double) this.m_BitmapHeight) / height;
+                        this.m_Zoom = (scaleX <= scaleY) ? scaleY : scaleX;
                     }
                     else
                     {
