@@ -77,7 +77,7 @@ namespace BRAROZO.X4D.Imaging
         private ulong EstimateCompressedSize(CompressionFormat comprFormat)
         {
             ImageBase item;
-            ulong num = 0L;
+            ulong size = 0L;
             List<ImageBase>.Enumerator enumerator = this.m_Images.GetEnumerator();
             if (enumerator.MoveNext())
             {
@@ -86,12 +86,12 @@ namespace BRAROZO.X4D.Imaging
                     item = enumerator.Current;
                     if (item != null)
                     {
-                        num += NativeMethods.EstimateImageSize(item.Width, item.Height, NativeMethods.GetCompression(comprFormat, item.ImageType), item.BitsPerPixel);
+                        size += NativeMethods.EstimateImageSize(item.Width, item.Height, NativeMethods.GetCompression(comprFormat, item.ImageType), item.BitsPerPixel);
                     }
                 }
                 while (enumerator.MoveNext());
             }
-            return num;
+            return size;
         }
 
         /// <summary>
@@ -102,10 +102,8 @@ namespace BRAROZO.X4D.Imaging
             ImageFormatDetector detector = null;
             try
             {
-                FileFormat fileFormat;
                 detector = new ImageFormatDetector(filePath);
-                fileFormat = detector.FileFormat;
-                return fileFormat;
+                return detector.FileFormat;
             }
             finally
             {
@@ -124,16 +122,7 @@ namespace BRAROZO.X4D.Imaging
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                int num;
-                if (this.m_Images.Count == 0)
-                {
-                    num = 1;
-                }
-                else
-                {
-                    num = 0;
-                }
-                return (((uint) num) > 0);
+                return (this.m_Images.Count == 0);
             }
         }
 
@@ -152,21 +141,21 @@ namespace BRAROZO.X4D.Imaging
         /// </summary>
         public unsafe byte[] WriteToTiffArray(TiffParams tiffPar)
         {
-            byte[] buffer;
-            CharBuffer buffer2 = null;
+            byte[] array;
+            CharBuffer buffer = null;
             try
             {
-                buffer2 = this.WriteToTiffBuffer(tiffPar);
-                buffer = buffer2.CopyArray();
+                buffer = this.WriteToTiffBuffer(tiffPar);
+                array = buffer.CopyArray();
             }
             finally
             {
-                if (buffer2 != null)
+                if (buffer != null)
                 {
-                    buffer2.Dispose();
+                    buffer.Dispose();
                 }
             }
-            return buffer;
+            return array;
         }
 
         /// <summary>

@@ -145,17 +145,17 @@ namespace BRAROZO.X4D.Imaging
         {
             get
             {
-                int num;
+                int count;
                 Images images = this.m_Images;
                 if (images == null)
                 {
-                    num = 0;
+                    count = 0;
                 }
                 else
                 {
-                    num = images.Count;
+                    count = images.Count;
                 }
-                return num;
+                return count;
             }
         }
     }

@@ -16,37 +16,37 @@ namespace BRAROZO.X4D.Imaging
 
         public unsafe MultiPageImport()
         {
-            CITiffHandle* handlePtr;
+            CITiffHandle* handle;
             this.m_FilePath = null;
             this.m_Tiff = null;
             this.m_PageCount = 0;
             this.m_FileFormat = FileFormat.Any;
             // This 8-byte block holds the native TIFF pointer. It is zeroed so that it starts with
             // no open file.
-            CITiffHandle* chPtr1 = (CITiffHandle*) NativeMethods.New(8UL);
-            bool flag = false;
+            CITiffHandle* block = (CITiffHandle*) NativeMethods.New(8UL);
+            bool constructed = false;
             try
             {
-                if (chPtr1 != null)
+                if (block != null)
                 {
-                    *((long*) chPtr1) = 0L;
-                    handlePtr = chPtr1;
-                    flag = true;
+                    *((long*) block) = 0L;
+                    handle = block;
+                    constructed = true;
                 }
                 else
                 {
-                    handlePtr = null;
-                    flag = true;
+                    handle = null;
+                    constructed = true;
                 }
             }
             finally
             {
-                if (!flag)
+                if (!constructed)
                 {
-                    NativeMethods.Delete((void*) chPtr1, 8UL);
+                    NativeMethods.Delete(block, 8UL);
                 }
             }
-            this.m_Tiff = handlePtr;
+            this.m_Tiff = handle;
         }
 
         ~MultiPageImport()
@@ -111,16 +111,7 @@ namespace BRAROZO.X4D.Imaging
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                int num;
-                if (this.PageCount == 0)
-                {
-                    num = 1;
-                }
-                else
-                {
-                    num = 0;
-                }
-                return (((uint) num) > 0);
+                return (this.PageCount == 0);
             }
         }
 
@@ -132,20 +123,16 @@ namespace BRAROZO.X4D.Imaging
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                int num;
                 switch (this.m_FileFormat)
                 {
                     case FileFormat.TiffBinary:
                     case FileFormat.TiffGrey:
                     case FileFormat.TiffAny:
-                        num = 1;
-                        break;
+                        return true;
 
                     default:
-                        num = 0;
-                        break;
+                        return false;
                 }
-                return (((uint) num) > 0);
             }
         }
 
@@ -161,27 +148,27 @@ namespace BRAROZO.X4D.Imaging
                 targetImage.Reset();
                 if ((pageIndex >= 0) && (pageIndex < this.PageCount))
                 {
-                    int num;
-                    FileFormat m_FileFormat = this.m_FileFormat;
-                    switch (m_FileFormat)
+                    bool isTiff;
+                    FileFormat fileFormat = this.m_FileFormat;
+                    switch (fileFormat)
                     {
                         case FileFormat.TiffBinary:
                         case FileFormat.TiffGrey:
                         case FileFormat.TiffAny:
-                            num = 1;
+                            isTiff = true;
                             break;
 
                         default:
-                            num = 0;
+                            isTiff = false;
                             break;
                     }
-                    if (((uint) num) > 0)
+                    if (isTiff)
                     {
-                        NativeMethods.ImportTiffPage(this.m_Tiff, pageIndex, targetImage, m_FileFormat);
+                        NativeMethods.ImportTiffPage(this.m_Tiff, pageIndex, targetImage, fileFormat);
                     }
                     else
                     {
-                        targetImage.ReadFromFile(this.m_FilePath, m_FileFormat);
+                        targetImage.ReadFromFile(this.m_FilePath, fileFormat);
                     }
                 }
             }
