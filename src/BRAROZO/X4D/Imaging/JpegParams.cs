@@ -22,9 +22,7 @@ namespace BRAROZO.X4D.Imaging
         /// </summary>
         public JpegParams()
         {
-            // 75 is also returned by DefaultQuality and set by Reset; all three must change
-            // together.
-            m_Quality = 75;
+            m_Quality = DefaultQuality;
         }
 
         #endregion
@@ -37,7 +35,7 @@ namespace BRAROZO.X4D.Imaging
         public void Reset()
         {
             // Only quality exists, so resetting it restores every parameter.
-            m_Quality = 75;
+            m_Quality = DefaultQuality;
         }
 
         #endregion
@@ -69,7 +67,6 @@ namespace BRAROZO.X4D.Imaging
         {
             get
             {
-                // Duplicates the constructor and Reset value rather than sharing a constant.
                 return 75;
             }
         }
