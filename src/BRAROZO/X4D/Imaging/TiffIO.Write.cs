@@ -62,14 +62,6 @@ namespace BRAROZO.X4D.Imaging
         #endregion
 
         /// <summary>
-        /// Native compression for a format and an image type; see NativeMethods.GetCompression.
-        /// </summary>
-        internal static CITiffIO.ETiffCompression nativefromComprFormat(CompressionFormat compressionFormat, ImageType imageType)
-        {
-            return NativeMethods.GetCompression(compressionFormat, imageType);
-        }
-
-        /// <summary>
         /// Writes one image with the parameters; null parameters mean the defaults.
         /// </summary>
         internal static unsafe CharBuffer ToTiff(CIImageData* image, String filePath, TiffParams tiffPar)
@@ -88,7 +80,7 @@ namespace BRAROZO.X4D.Imaging
             try
             {
                 for (int i = 0; i < count; i++)
-                    CITiffIO.AppendImageToTiff(images[i], tiff, TiffIO.nativefromComprFormat(compressionFormat, NativeMethods.TypeOf(images[i])), comprQuality);
+                    CITiffIO.AppendImageToTiff(images[i], tiff, NativeMethods.GetCompression(compressionFormat, NativeMethods.TypeOf(images[i])), comprQuality);
                 return filePath == null ? new CharBuffer(CITiffIO.CloseToBuffer(tiff)) : null;
             }
             finally

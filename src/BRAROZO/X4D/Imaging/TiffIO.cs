@@ -95,7 +95,7 @@ namespace BRAROZO.X4D.Imaging
             CIImageColour* imageNative = imageColor;
 
             // Get native Compression Format
-            CITiffIO.ETiffCompression comprFormatNative = TiffIO.nativefromComprFormat(compressionFormat, ImageType.ImageColor);
+            CITiffIO.ETiffCompression comprFormatNative = NativeMethods.GetCompression(compressionFormat, ImageType.ImageColor);
 
             // Save Native Image
             CITiffIO.AppendImageToTiff(imageNative, tiff, comprFormatNative, comprQuality);
@@ -113,7 +113,7 @@ namespace BRAROZO.X4D.Imaging
             CIImageGrey* imageNative = imageGrey;
 
             // Get native Compression Format
-            CITiffIO.ETiffCompression comprFormatNative = TiffIO.nativefromComprFormat(compressionFormat, ImageType.ImageGrey);
+            CITiffIO.ETiffCompression comprFormatNative = NativeMethods.GetCompression(compressionFormat, ImageType.ImageGrey);
 
             // Save Native Image
             CITiffIO.AppendImageToTiff(imageNative, tiff, comprFormatNative, comprQuality);
@@ -131,7 +131,7 @@ namespace BRAROZO.X4D.Imaging
             CIImage* imageNative = image;
 
             // Get native Compression Format
-            CITiffIO.ETiffCompression comprFormatNative = TiffIO.nativefromComprFormat(compressionFormat, ImageType.ImageBin);
+            CITiffIO.ETiffCompression comprFormatNative = NativeMethods.GetCompression(compressionFormat, ImageType.ImageBin);
 
             // Save Native Image
             CITiffIO.AppendImageToTiff(imageNative, tiff, comprFormatNative, comprQuality);
