@@ -42,8 +42,6 @@ namespace BRAROZO.X4D.Imaging
             m_CropToInk = false;
             m_AutoLandscapeMode = true;
             m_SigmaAngleDegree = 0.02;
-            // The interpolation mode shown is the one imported from System.Drawing in this
-            // namespace.
             m_InterpolationQuality = InterpolationMode.HighQuality;
         }
         #endregion
