@@ -44,7 +44,7 @@ namespace BRAROZO.X4D.Imaging
 		}
 
 
-		// post-condition: all contained data destroyed and set no nullptr pointerv to native counterpart
+		// post-condition: all contained data destroyed and the pointer to the native counterpart set to null
 		public void Reset()
 		{
 			unsafe { m_CharBuffer.Reset(null); }
@@ -68,7 +68,7 @@ namespace BRAROZO.X4D.Imaging
 		/// <summary>
 		/// Size is 0 when there is no native object, so a missing buffer also counts as empty.
 		/// </summary>
-		public bool IsEmpty { get { unsafe { return (Size <= 0 ? true : false); } } }
+		public bool IsEmpty { get { unsafe { return (Size <= 0); } } }
 		public int Size { get { unsafe { if (HasNative) return m_CharBuffer.GetNative()->Size; else return 0; } } }
 
 		public IntPtr Buffer
@@ -94,7 +94,7 @@ namespace BRAROZO.X4D.Imaging
 		{
 			unsafe
 			{
-				return obj == null || obj.m_CharBuffer.GetNative() == null || obj.Size <= 0 ? true : false;
+				return obj == null || obj.m_CharBuffer.GetNative() == null || obj.Size <= 0;
 			}
 		}
 

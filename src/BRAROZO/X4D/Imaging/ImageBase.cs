@@ -111,12 +111,12 @@ double m_y;
 public PreserveResolution(ImageBase image) { m_Image = image; m_x = image.XResolution; m_y = image.YResolution; }
 #region IDisposable Members
 [HandleProcessCorruptedStateExceptions]
-protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool disposing) { dispose_internal(); }
+protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool disposing) { RestoreResolution(); }
 /// <summary>
 /// Resolution is written back only if the captured pair was not 0 x 0. An image that had no
 /// resolution when captured keeps whatever it was given inside the scope.
 /// </summary>
-void dispose_internal() { double x = m_x; if (x != 0 || m_y != 0) { m_Image.XResolution = x; m_Image.YResolution = m_y; } }
+void RestoreResolution() { if (m_x != 0 || m_y != 0) { m_Image.XResolution = m_x; m_Image.YResolution = m_y; } }
 public void Dispose() { Dispose(true); System.GC.SuppressFinalize(this); }
 #endregion
 }

@@ -128,7 +128,7 @@ namespace BRAROZO.X4D.Imaging
 		{ 
 			get
 			{
-				return JpegFormat == FileFormat.Any ? false : true;
+				return JpegFormat != FileFormat.Any;
 			}
 		}
 
