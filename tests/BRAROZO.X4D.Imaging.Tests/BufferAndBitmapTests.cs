@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using BRAROZO.X4D.Imaging;
 using Xunit;
 
-/// <summary>Jobs 6 and 7: Windows bitmap export and native buffers.</summary>
+/// <summary>Windows bitmap export and native buffers.</summary>
 public class BufferAndBitmapTests
 {
     [Fact]

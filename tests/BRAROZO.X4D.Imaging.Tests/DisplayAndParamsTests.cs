@@ -5,7 +5,7 @@ using BRAROZO.X4D.Base;
 using BRAROZO.X4D.Imaging;
 using Xunit;
 
-/// <summary>Jobs 17 and 18: display mapping and parameter objects.</summary>
+/// <summary>Display mapping and parameter objects.</summary>
 public class DisplayAndParamsTests
 {
     [Fact]

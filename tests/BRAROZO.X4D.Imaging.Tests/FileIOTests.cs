@@ -3,7 +3,7 @@ using System.IO;
 using BRAROZO.X4D.Imaging;
 using Xunit;
 
-/// <summary>Jobs 8-11: reading, writing and detecting TIFF and JPEG files and buffers.</summary>
+/// <summary>Reading, writing and detecting TIFF and JPEG files and buffers.</summary>
 public class FileIOTests : IDisposable
 {
     readonly string m_Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;

@@ -5,7 +5,7 @@ using BRAROZO.X4D.Base;
 using BRAROZO.X4D.Imaging;
 using Xunit;
 
-/// <summary>Jobs 1-5: creating and emptying images, pixel arrays, resolution, copies and sharing, fills.</summary>
+/// <summary>Creating and emptying images, pixel arrays, resolution, copies and sharing, fills.</summary>
 public class ImageModelTests
 {
     [Fact]

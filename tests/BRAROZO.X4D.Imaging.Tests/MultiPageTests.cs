@@ -3,7 +3,7 @@ using System.IO;
 using BRAROZO.X4D.Imaging;
 using Xunit;
 
-/// <summary>Jobs 12-14: multi-page collections, page-by-page import and the page cache.</summary>
+/// <summary>Multi-page collections, page-by-page import and the page cache.</summary>
 public class MultiPageTests : IDisposable
 {
     readonly string m_Folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;

@@ -3,7 +3,7 @@ using BRAROZO.X4D.Base;
 using BRAROZO.X4D.Imaging;
 using Xunit;
 
-/// <summary>Jobs 15 and 16: scaling and rotation.</summary>
+/// <summary>Scaling and rotation.</summary>
 public class ScaleRotateTests
 {
     static byte[] Pixels(ImageBase image)
