@@ -34,7 +34,7 @@ public abstract int Height { get; }
 /// <summary>
 /// A new Int2D is built from Width and Height on every read.
 /// </summary>
-public Int2D Size{get{Int2D size=new Int2D(Width,Height);return size;}}
+public Int2D Size{get{return new Int2D(Width,Height);}}
 public abstract void OverwriteImageResolution(double xResolution, double yResolution);
 public abstract double XResolution { get; set; }
 public abstract double YResolution { get; set; }
@@ -42,7 +42,7 @@ public abstract double YResolution { get; set; }
 /// The setter goes through OverwriteImageResolution instead of the two per-axis setters, so both
 /// axes are applied in one call.
 /// </summary>
-public Double2D Resolution { get { Double2D res = new Double2D(XResolution, YResolution); return res; } set { OverwriteImageResolution(value.X, value.Y); } }
+public Double2D Resolution { get { return new Double2D(XResolution, YResolution); } set { OverwriteImageResolution(value.X, value.Y); } }
 public void Read(CharBuffer buffer) { ReadFromBuffer(buffer); }
 public void Read(byte[] buffer) { ReadFromBuffer(buffer); }
 public void Read(string filePath) { ReadFromFile(filePath); }
@@ -164,7 +164,7 @@ private PropertyChangedEventHandler PropertyChanged_event;
 /// </summary>
 public virtual event PropertyChangedEventHandler PropertyChanged{[MethodImpl(MethodImplOptions.Synchronized)]add{PropertyChanged_event=(PropertyChangedEventHandler)Delegate.Combine(PropertyChanged_event,value);}[MethodImpl(MethodImplOptions.Synchronized)]remove{PropertyChanged_event=(PropertyChangedEventHandler)Delegate.Remove(PropertyChanged_event,value);}}
 public void NotifyPropertyChanged(String info) { raise_PropertyChanged(this, new PropertyChangedEventArgs(info)); }
-protected virtual void raise_PropertyChanged(object value0,PropertyChangedEventArgs value1){PropertyChangedEventHandler handler=PropertyChanged_event;if(handler!=null){handler.Invoke(value0,value1);}}
+protected virtual void raise_PropertyChanged(object sender,PropertyChangedEventArgs e){PropertyChangedEventHandler handler=PropertyChanged_event;if(handler!=null){handler.Invoke(sender,e);}}
 private bool m_Enabled;
 private double m_Hue;
 private double m_HueTolerance;
@@ -205,7 +205,7 @@ public static BinarizationParams.BinarizationMethod DefaultBinarizationMethod { 
 private PropertyChangedEventHandler PropertyChanged_event;
 public virtual event PropertyChangedEventHandler PropertyChanged{[MethodImpl(MethodImplOptions.Synchronized)]add{PropertyChanged_event=(PropertyChangedEventHandler)Delegate.Combine(PropertyChanged_event,value);}[MethodImpl(MethodImplOptions.Synchronized)]remove{PropertyChanged_event=(PropertyChangedEventHandler)Delegate.Remove(PropertyChanged_event,value);}}
 public void NotifyPropertyChanged(String info) { raise_PropertyChanged(this, new PropertyChangedEventArgs(info)); }
-protected virtual void raise_PropertyChanged(object value0,PropertyChangedEventArgs value1){PropertyChangedEventHandler handler=PropertyChanged_event;if(handler!=null){handler.Invoke(value0,value1);}}
+protected virtual void raise_PropertyChanged(object sender,PropertyChangedEventArgs e){PropertyChangedEventHandler handler=PropertyChanged_event;if(handler!=null){handler.Invoke(sender,e);}}
 private int m_WindowWidth;
 private double m_RelThreshold;
 private int m_FixedThreshold;

@@ -91,14 +91,11 @@ namespace BRAROZO.X4D.Imaging
         /// <param name="comprQuality">Compression Quality(for images)</param>
         internal static unsafe void AppendImageToTiff(CIImageColour* imageColor, CITiffHandle* tiff, CompressionFormat compressionFormat, int comprQuality)
         {
-            // Get native Image
-            CIImageColour* imageNative = imageColor;
-
             // Get native Compression Format
             CITiffIO.ETiffCompression comprFormatNative = NativeMethods.GetCompression(compressionFormat, ImageType.ImageColor);
 
             // Save Native Image
-            CITiffIO.AppendImageToTiff(imageNative, tiff, comprFormatNative, comprQuality);
+            CITiffIO.AppendImageToTiff(imageColor, tiff, comprFormatNative, comprQuality);
         }
         /// <summary>
         /// Appends Image to Tiff
@@ -109,14 +106,11 @@ namespace BRAROZO.X4D.Imaging
         /// <param name="comprQuality">Compression Quality(for images)</param>
         internal static unsafe void AppendImageToTiff(CIImageGrey* imageGrey, CITiffHandle* tiff, CompressionFormat compressionFormat, int comprQuality)
         {
-            // Get native Image
-            CIImageGrey* imageNative = imageGrey;
-
             // Get native Compression Format
             CITiffIO.ETiffCompression comprFormatNative = NativeMethods.GetCompression(compressionFormat, ImageType.ImageGrey);
 
             // Save Native Image
-            CITiffIO.AppendImageToTiff(imageNative, tiff, comprFormatNative, comprQuality);
+            CITiffIO.AppendImageToTiff(imageGrey, tiff, comprFormatNative, comprQuality);
         }
         /// <summary>
         /// Appends Image to Tiff
@@ -127,14 +121,11 @@ namespace BRAROZO.X4D.Imaging
         /// <param name="comprQuality">Compression Quality(for images)</param>
         internal static unsafe void AppendImageToTiff(CIImage* image, CITiffHandle* tiff, CompressionFormat compressionFormat, int comprQuality)
         {
-            // Get native Image
-            CIImage* imageNative = image;
-
             // Get native Compression Format
             CITiffIO.ETiffCompression comprFormatNative = NativeMethods.GetCompression(compressionFormat, ImageType.ImageBin);
 
             // Save Native Image
-            CITiffIO.AppendImageToTiff(imageNative, tiff, comprFormatNative, comprQuality);
+            CITiffIO.AppendImageToTiff(image, tiff, comprFormatNative, comprQuality);
         }
         #endregion
 
